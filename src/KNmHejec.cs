@@ -145,19 +145,19 @@ namespace KNmHejecBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] Pars;
-            if (!(Data is System.DBNull))
-            {
-                Pars = (object[])Data;
-            }
-            else
-            {
-                Pars = new object[1];
-                Pars[0] = "";                
-            }
-
+            object[] Pars = null;
             try
             {
+                if (!(Data is System.DBNull))
+                {
+                    Pars = (object[])Data;
+                }
+                else
+                {
+                    Pars = new object[1];
+                    Pars[0] = "";                
+                }
+
                 object arrData = com.AS_DataRequest(ProviderName, Pars);
                 return arrData;
             }

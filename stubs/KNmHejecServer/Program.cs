@@ -38,13 +38,15 @@ namespace KNmHejecServer
             return Providers.TryGetValue(provider, out rows) ? rows : new List<object[]>();
         }
 
-        static void Store(string provider, object[] row)
+        // Returns the provider's number of rows afterwards.
+        static int Store(string provider, object[] row)
         {
             lock (Providers)
             {
                 var rows = Providers[provider] = Rows(provider);
                 int i = rows.FindIndex(r => Equals(r[0], row[0]));
                 if (i >= 0) { rows[i] = row; } else { rows.Add(row); }
+                return rows.Count;
             }
         }
 
@@ -161,8 +163,7 @@ namespace KNmHejecServer
         public int GenerarRMT(object[] pDataIN)
         {
             SignedInUser();
-            Store("RMT", pDataIN);
-            lock (Providers) { return Rows("RMT").Count; }
+            return Store("RMT", pDataIN);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)

@@ -18,7 +18,7 @@ namespace KNmHejecBD
     public class KNmHejec : IAppServerFacade, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced on every Set_Appserver call; the earlier channel is not closed here.
+        /// Replaced on every Set_Appserver call, which aborts the earlier channel.
         /// </summary>
         ServiceReference.IKNmHejecWCF com;
         /// <summary>
@@ -47,8 +47,8 @@ namespace KNmHejecBD
         }
 
         /// <summary>
-        /// Retries once after a reconnect on a communication error or timeout. A second failure
-        /// inside the catch is not caught again and reaches the COM caller as the raw exception.
+        /// On a communication error or timeout it reconnects but does not send the Delta again, as
+        /// the server may already have applied it; the caller gets the inactivity message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -63,19 +63,15 @@ namespace KNmHejecBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException exo)
             {
-                // The retry sends the same Delta again, so if the first attempt reached the server
-                // before the link failed, the updates can be applied twice.
                 InicializaServer();
-                Object arrData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (arrData == null) { return DBNull.Value; } else { return arrData; };
+                throw new COMException(exo.GetType().FullName + Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException exT)
             {
                 InicializaServer();
-                Object arrData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (arrData == null) { return DBNull.Value; } else { return arrData; };
+                throw new COMException(exT.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -328,14 +324,14 @@ namespace KNmHejecBD
 
         /// <summary>
         /// Rebuilds the channel and signs in again with the saved login input. A login result of 1
-        /// is turned into a COMException holding the server's error text. Because ProgramLogin
-        /// returns 0 on a communication failure, a reconnect that cannot reach the server does not
-        /// throw here. The retry that follows then runs on the new channel.
+        /// is turned into a COMException holding the server's error text, and so is a login that
+        /// could not reach the server, which ProgramLogin answers with 0 and p_data_out set to the
+        /// number 0. The retry that follows then runs on the new channel.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -345,6 +341,7 @@ namespace KNmHejecBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) { ((IClientChannel)com).Abort(); }
             // ServiceWrapper builds the channel from the two values. The contract requires a
             // session, so each new channel needs a new login.
             com = new ServiceWrapper<ServiceReference.IKNmHejecWCF>(valueA, valueB).Channel;
@@ -545,27 +542,17 @@ namespace KNmHejecBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException exo)
             {
+                // The statement is not run again after the reconnect, as the server may already
+                // have run it.
                 InicializaServer();
-                object[] DataIN = (object[])pDataIN;
-                object[] DataOUT;
-
-                int res = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
-                pDataOUT = DataOUT;
-
-                return res;
+                throw new COMException(exo.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException exT)
             {
                 InicializaServer();
-                object[] DataIN = (object[])pDataIN;
-                object[] DataOUT;
-
-                int res = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
-                pDataOUT = DataOUT;
-
-                return res;
+                throw new COMException(exT.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -168,7 +168,13 @@ namespace KNmHejecBD.Tests
             Assert.Empty((object[])client.AS_GetRecords("T10", -1, out _, 0, "", ref pars, ref owner));
             Assert.Equal(1, client.Generic(DBNull.Value, out _));
 
+            // A delta or a statement that may have reached the server is not sent again: the caller
+            // is told, and the next call runs on the new channel.
             server.Restart("ana=secreto");
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => client.AS_ApplyUpdates("T10", new object[] { new object[] { "a", "1" } }, -1, out _, ref owner)).Message);
+            Assert.Empty((object[])client.AS_GetRecords("T10", -1, out _, 0, "", ref pars, ref owner));
+            server.Restart("ana=secreto");
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "SELECT * FROM T10" }, out _, out _)).Message);
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT * FROM T10" }, out _, out _));
 
             server.Restart("ana=otra");

@@ -57,7 +57,7 @@ namespace KNmHejecBD
                 Object arrData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull so the COM caller receives a variant it can test,
                 // not an empty reference.
-                if (arrData == null) { return DBNull.Value; } else { return arrData; };
+                if (arrData == null) { return DBNull.Value; } else { return arrData; }
             }
             catch (FaultException fex)
             {
@@ -86,12 +86,10 @@ namespace KNmHejecBD
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             if (CommandText == null) { CommandText = ""; }
-            // DBNull becomes an empty string here, so the check after this line never sees DBNull
-            // and the value is wrapped.
-            if (Params is System.DBNull) { object Parx = ""; Params = Parx; }
+            if (Params is System.DBNull) { Params = ""; }
         
             object[] Pars;
-            if ((Params is object[]) & (!(Params is System.DBNull)))
+            if (Params is object[])
             {
                 Pars = (object[])Params;
             }
@@ -132,7 +130,7 @@ namespace KNmHejecBD
             {
                 // The type name is joined directly to the message with no separator.
                 throw new COMException(ex.GetType().FullName + ex.Message);
-            };
+            }
         }
 
         /// <summary>
